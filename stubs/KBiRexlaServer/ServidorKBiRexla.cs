@@ -10,7 +10,7 @@ using Mono.Data.Sqlite;
 
 namespace KBiRexlaServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorKBiRexla : IKBiRexlaWCF
     {
         private static SqliteConnection g_conexion;
@@ -41,7 +41,24 @@ namespace KBiRexlaServer
             ServiceHost l_host = new ServiceHost(typeof(ServidorKBiRexla));
             l_host.AddServiceEndpoint(typeof(IKBiRexlaWCF), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + pPuerto + "/IKBiRexlaWCF");
-            l_host.Open();
+            // NetTcpBinding en Mono deja un TransactionScope en el hilo que abre el ServiceHost y lo completa al
+            // cerrarlo; después Transaction.Current falla en ese hilo. Por eso se abre en un hilo aparte.
+            Exception l_error = null;
+            Thread l_hilo = new Thread(() =>
+            {
+                try
+                {
+                    l_host.Open();
+                }
+                catch (Exception error)
+                {
+                    l_error = error;
+                }
+            });
+            l_hilo.Start();
+            l_hilo.Join();
+            if (l_error != null)
+                throw l_error;
             return l_host;
         }
 
