@@ -75,6 +75,10 @@ namespace KBiRexlaBD.Tests
 
             Assert.Equal(1, g_rexla.ProgramLogin(new object[] { "", "clave" }, out l_datos, out l_error));
             Assert.Contains("usuario", l_error);
+
+            g_host.Close();
+            Assert.Equal(1, g_rexla.ProgramLogin(new object[] { "ana", "clave" }, out l_datos, out l_error));
+            Assert.NotEqual("", l_error);
         }
 
         [Fact]

@@ -618,7 +618,7 @@ namespace KBiRexlaBD
 
 
 
-                return 0;
+                return 1;
 
             }
 
@@ -634,7 +634,7 @@ namespace KBiRexlaBD
 
 
 
-                return 0;
+                return 1;
 
             }
 
