@@ -8,7 +8,7 @@ namespace KBiRexlaBD
     [Guid("550EAFF2-EF14-4D30-B204-D3E09D68C645")]
     public interface IKBiRexla
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();

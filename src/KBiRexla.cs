@@ -40,7 +40,7 @@ namespace KBiRexlaBD
 
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
 
 
@@ -1096,17 +1096,17 @@ namespace KBiRexlaBD
 
         //del Server_WCF.
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
 
         {
 
-            g_valueA = valueA;
+            g_servidor = pStServidor;
 
-            g_valueB = valueB;
+            g_puerto = pStPuerto;
 
 
 
-            com = new KactusDiscovery.ServiceWrapper<KBiRexlaBD.ServiceReference.IKBiRexlaWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KBiRexlaBD.ServiceReference.IKBiRexlaWCF>(pStServidor, pStPuerto).Channel;
 
         }
 
@@ -1152,11 +1152,11 @@ namespace KBiRexlaBD
 
 
 
-        private string g_valueA;
+        private string g_servidor;
 
 
 
-        private string g_valueB;
+        private string g_puerto;
 
 
 
