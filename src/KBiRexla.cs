@@ -842,7 +842,7 @@ namespace KBiRexlaBD
 
             {
 
-                Object[] l_Programa = (Object[])(pArrPrograma);
+                Object[] l_Programa = (Object[])pArrPrograma;
 
                 Object[] l_pDataOUT;
 
@@ -902,9 +902,7 @@ namespace KBiRexlaBD
 
 
 
-                Int32 ReturnValue = com.GenerarRMT(l_pDataIN);
-
-                return ReturnValue;
+                return com.GenerarRMT(l_pDataIN);
 
             }
 
